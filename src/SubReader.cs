@@ -249,7 +249,7 @@ namespace SubtlitlesReader
 			cont=0;
 			crono.Stop();
 			clock.Stop();
-			this.clockHours=this.clockMinutes=this.clockSeconds=0;
+			this.clockHours=this.clockMinutes=this.clockSeconds=this.clockDecSec=0;
 			clockLabel.Text="0:00:00:0";
 			tickNumber=0;
 			iniFlat=true;
@@ -377,7 +377,6 @@ namespace SubtlitlesReader
 		{
 		  	System.IO.Stream myStream;
             OpenFileDialog openFileDialog1 = new OpenFileDialog();
-		  	playFlat=false;
 		  	openFileDialog1.InitialDirectory = "" ;
 				openFileDialog1.Filter = "SubRip files (*.srt)|*.srt|All files (*.*)|*.*" ;
 				openFileDialog1.FilterIndex = 1 ;
@@ -415,7 +414,7 @@ namespace SubtlitlesReader
 		                    cont=0;
 		                    crono.Stop();
 		                    clock.Stop();
-		                    this.clockHours=this.clockMinutes=this.clockSeconds=0;
+		                    this.clockHours=this.clockMinutes=this.clockSeconds=this.clockDecSec=0;
 		                    clockLabel.Text="0:00:00:0";
 		                    tickNumber=0;
 		                    iniFlat=true;
