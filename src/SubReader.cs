@@ -22,10 +22,10 @@ namespace SubtlitlesReader
 		private Button sizeApp;
 		/// <summary>
 		/// While a flag is true, its button does nothing. All start as true, so play, pause and
-		/// rewind are inert until a file is loaded. Loading clears playFlat, and play clears
-		/// pauseFlat and rewFlat.
+		/// rewind are inert until a file is loaded. Loading clears playFlag, and play clears
+		/// pauseFlag and rewFlag.
 		/// </summary>
-		private bool playFlat=true,iniFlat=true,pauseFlat=true,rewFlat=true,sizeAppFlat=true;
+		private bool playFlag=true,iniFlag=true,pauseFlag=true,rewFlag=true,sizeAppFlag=true;
         private Point[] appArea=new Point[4];
         private TrackBar tracks;
         private System.Windows.Forms.Label richTB=new System.Windows.Forms.Label();
@@ -203,16 +203,16 @@ namespace SubtlitlesReader
 		/// </summary>
 		private void sizeApp_MouseHover(object sender,EventArgs e)
 		{
-            if(sizeAppFlat)
+            if(sizeAppFlag)
             {
                 sizeApp.Image=Resources.rigth;
                 this.showApp();
-                sizeAppFlat=false;
+                sizeAppFlag=false;
                 return;
             }
             sizeApp.Image=Resources.left;
             this.hideApp();
-            sizeAppFlat=true;
+            sizeAppFlag=true;
         }
 		
 		private void hideApp()
@@ -242,40 +242,40 @@ namespace SubtlitlesReader
 		{
 			// rew_Click is also called internally when the last cue is passed. It resets every
 			// playback counter and disables the slider until play is pressed again.
-			if(rewFlat==true) return;
+			if(rewFlag==true) return;
 			this.richTB.Text="Subtitles Reader v.0.5.1 Powered By BravoVia Group.";
-			this.playFlat=false;
-			this.iniFlat=true;
+			this.playFlag=false;
+			this.iniFlag=true;
 			cont=0;
 			crono.Stop();
 			clock.Stop();
 			this.clockHours=this.clockMinutes=this.clockSeconds=this.clockDecSec=0;
 			clockLabel.Text="0:00:00:0";
 			tickNumber=0;
-			iniFlat=true;
+			iniFlag=true;
 			tracks.Value=0;
 			tracks.Enabled=false;
 		}
 		private void pause_Click(object sender,EventArgs e)
 		{
-			// Pausing keeps tickNumber and cont and clears iniFlat, so play resumes from the same
+			// Pausing keeps tickNumber and cont and clears iniFlag, so play resumes from the same
 			// point instead of re-reading the first cue.
-			if(pauseFlat==true) return;
-			this.playFlat=false;
+			if(pauseFlag==true) return;
+			this.playFlag=false;
 			crono.Stop();
 			crono.Enabled=false;
 			clock.Stop();
 			clock.Enabled=false;
-			this.iniFlat=false;
+			this.iniFlag=false;
 		}
 		
 		private void play_Click(object sender,EventArgs e)
 		{
-			if(playFlat==true) return;
+			if(playFlag==true) return;
 			this.tracks.Enabled=true;
-			this.pauseFlat=false;
-			this.playFlat=true;
-			this.rewFlat=false;
+			this.pauseFlag=false;
+			this.playFlag=true;
+			this.rewFlag=false;
 		    clock.Enabled=true;
             clock.Start();
             // Both timers run at 100 ms, one tick per tenth of a second, which is the unit used
@@ -284,9 +284,9 @@ namespace SubtlitlesReader
 			crono.Enabled=true;
 			crono.Interval=100;
 			crono.Start();
-			// When iniFlat is true, playback starts from the first cue. When it is false, this is
+			// When iniFlag is true, playback starts from the first cue. When it is false, this is
 			// a resume after pause, and the cue already parsed stays current.
-			if(this.iniFlat==true)
+			if(this.iniFlag==true)
             {
 				unitString=this.bufferAllData[0].Split(new string[]{"\r\n"},StringSplitOptions.None);
 				time=unitString[1].Substring(0,10).Split(new Char[]{':',','});
@@ -409,15 +409,15 @@ namespace SubtlitlesReader
 			    			tracks.TickFrequency=1;
 							tracks.SmallChange=1;
 
-		                    this.playFlat=false;
-		                    this.iniFlat=true;
+		                    this.playFlag=false;
+		                    this.iniFlag=true;
 		                    cont=0;
 		                    crono.Stop();
 		                    clock.Stop();
 		                    this.clockHours=this.clockMinutes=this.clockSeconds=this.clockDecSec=0;
 		                    clockLabel.Text="0:00:00:0";
 		                    tickNumber=0;
-		                    iniFlat=true;
+		                    iniFlag=true;
 		                    tracks.Value=0;
 						}
 				}
