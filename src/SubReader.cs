@@ -28,7 +28,7 @@ namespace SubtlitlesReader
 		private bool playFlag=true,iniFlag=true,pauseFlag=true,rewFlag=true,sizeAppFlag=true;
         private Point[] appArea=new Point[4];
         private TrackBar tracks;
-        private System.Windows.Forms.Label richTB=new System.Windows.Forms.Label();
+        private System.Windows.Forms.Label subtitleLabel=new System.Windows.Forms.Label();
         private FontDialog fontDiag;
         private System.Windows.Forms.Timer crono=new System.Windows.Forms.Timer();
         private System.Windows.Forms.Timer clock=new System.Windows.Forms.Timer();
@@ -65,14 +65,14 @@ namespace SubtlitlesReader
             tracks.Parent=this;
             tracks.BackColor=Color.Black;
             tracks.Enabled=false;
-            richTB.Location=new Point(100,0);
-			richTB.Size=new Size(700,100);
-			richTB.BackColor=System.Drawing.Color.Black;
-			richTB.ForeColor=System.Drawing.Color.White;
-            richTB.Text="Subtitles Reader v.0.5.1 Powered By BravoVia Group.";
-            richTB.Font=new System.Drawing.Font("Courier New",12f,(System.Drawing.FontStyle.Underline|System.Drawing.FontStyle.Italic));
-			richTB.TextAlign=System.Drawing.ContentAlignment.MiddleCenter;
-			this.Controls.Add(richTB);
+            subtitleLabel.Location=new Point(100,0);
+			subtitleLabel.Size=new Size(700,100);
+			subtitleLabel.BackColor=System.Drawing.Color.Black;
+			subtitleLabel.ForeColor=System.Drawing.Color.White;
+            subtitleLabel.Text="Subtitles Reader v.0.5.1 Powered By BravoVia Group.";
+            subtitleLabel.Font=new System.Drawing.Font("Courier New",12f,(System.Drawing.FontStyle.Underline|System.Drawing.FontStyle.Italic));
+			subtitleLabel.TextAlign=System.Drawing.ContentAlignment.MiddleCenter;
+			this.Controls.Add(subtitleLabel);
             clockLabel=new Label();
             clockLabel.Location=new Point(3,100);
             clockLabel.Size=new Size(77,17);
@@ -137,7 +137,7 @@ namespace SubtlitlesReader
 			open.Parent=this;
 			open.Click+=new EventHandler(open_Click);
 			MouseMove+=new MouseEventHandler(this.onMouseMove);
-			this.richTB.MouseMove+=new MouseEventHandler(richTB_MouseMove);
+			this.subtitleLabel.MouseMove+=new MouseEventHandler(subtitleLabel_MouseMove);
 			tracks.Scroll+=new EventHandler(this.onScroll);
 		}
 		private void onScroll(System.Object sender, System.EventArgs e)
@@ -160,7 +160,7 @@ namespace SubtlitlesReader
 			this.clockSeconds=((tickNumber%36000)%600)/10;
 			this.clockDecSec=((tickNumber%36000)%600)%10;
 		}
-		private void richTB_MouseMove(System.Object sender, System.Windows.Forms.MouseEventArgs e)
+		private void subtitleLabel_MouseMove(System.Object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			// Releasing the mouse capture and sending a caption hit on the left button lets the
 			// borderless form be dragged from any point, as if by a title bar.
@@ -182,13 +182,13 @@ namespace SubtlitlesReader
 		private void font_Click(object sender,EventArgs e)
 		{
 			fontDiag.ShowColor=true;
-			fontDiag.Font=richTB.Font;
-			fontDiag.Color=richTB.ForeColor;
+			fontDiag.Font=subtitleLabel.Font;
+			fontDiag.Color=subtitleLabel.ForeColor;
 			// Any result other than Cancel applies both the chosen font and the chosen colour.
 			if(fontDiag.ShowDialog()!=DialogResult.Cancel)
 			{
-				richTB.Font=fontDiag.Font;
-				richTB.ForeColor=fontDiag.Color;
+				subtitleLabel.Font=fontDiag.Font;
+				subtitleLabel.ForeColor=fontDiag.Color;
 			}
 		}
 		
@@ -243,7 +243,7 @@ namespace SubtlitlesReader
 			// rew_Click is also called internally when the last cue is passed. It resets every
 			// playback counter and disables the slider until play is pressed again.
 			if(rewFlag==true) return;
-			this.richTB.Text="Subtitles Reader v.0.5.1 Powered By BravoVia Group.";
+			this.subtitleLabel.Text="Subtitles Reader v.0.5.1 Powered By BravoVia Group.";
 			this.playFlag=false;
 			this.iniFlag=true;
 			cont=0;
@@ -300,7 +300,7 @@ namespace SubtlitlesReader
 				time=unitString[1].Substring(17,10).Split(new Char[]{':',','});
 				timeEnd=(int.Parse(time[3]))+((int.Parse(time[2]))*10)+((int.Parse(time[1]))*60*10)+((int.Parse(time[0]))*3600*10);
 			}
-			this.richTB.Text="Playing...";
+			this.subtitleLabel.Text="Playing...";
 		}
 		
 		private void crono_Elapsed(object sender,EventArgs e)
@@ -309,15 +309,15 @@ namespace SubtlitlesReader
 		  	// Skipping a tick would leave a cue neither shown nor cleared.
 		  	if(tickNumber==timeIni)
 			{
-				this.richTB.Text="";
-				for(int cnt=2;cnt<unitString.Length;cnt++) this.richTB.Text+=" "+unitString[cnt];
+				this.subtitleLabel.Text="";
+				for(int cnt=2;cnt<unitString.Length;cnt++) this.subtitleLabel.Text+=" "+unitString[cnt];
                 // The slider follows the cue now shown, so seeking and playback share the index
                 // cont.
                 tracks.Value=(cont);
 			}
 			if(tickNumber==timeEnd)
 			{
-				this.richTB.Text="";
+				this.subtitleLabel.Text="";
 				this.updateText();
 			}
 			tickNumber++;
@@ -342,7 +342,7 @@ namespace SubtlitlesReader
 			// Otherwise it would be missed, because crono_Elapsed checks the start before the end
 			// on each tick, and the tick has already been compared.
 			if(timeEnd==timeIni)
-				for(int cnt=2;cnt<unitString.Length;cnt++) this.richTB.Text+=" "+unitString[cnt];
+				for(int cnt=2;cnt<unitString.Length;cnt++) this.subtitleLabel.Text+=" "+unitString[cnt];
 			time=unitString[1].Substring(17,10).Split(new Char[]{':',','});
 			timeEnd=(int.Parse(time[3]))+((int.Parse(time[2]))*10)+((int.Parse(time[1]))*60*10)+((int.Parse(time[0]))*3600*10);			
 		}
@@ -395,8 +395,8 @@ namespace SubtlitlesReader
                             // SRT cues are separated by a blank line. Each piece holds an index
                             // line, a timing line, and then the text lines.
                             bufferAllData=bufferData.Split(stringSeparators,StringSplitOptions.None);
-							richTB.Font=new Font("Earthquake MF",21f,FontStyle.Bold);
-							richTB.Text="Loading Successfully...";
+							subtitleLabel.Font=new Font("Earthquake MF",21f,FontStyle.Bold);
+							subtitleLabel.Text="Loading Successfully...";
 			    			clock.Stop();
 			    			crono.Stop();
 			    			clockHours=0;

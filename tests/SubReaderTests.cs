@@ -60,7 +60,7 @@ namespace SubtlitlesReader.Tests
 		{
 			form.GetType().GetMethod(handler,BindingFlags.NonPublic|BindingFlags.Instance).Invoke(form,new object[]{form,EventArgs.Empty});
 		}
-		string Text { get { return ((Label)Field("richTB")).Text; } }
+		string Text { get { return ((Label)Field("subtitleLabel")).Text; } }
 		string Clock { get { return ((Label)Field("clockLabel")).Text; } }
 		TrackBar Slider { get { return (TrackBar)Field("tracks"); } }
 		Button At(int x,int y)
@@ -243,7 +243,7 @@ namespace SubtlitlesReader.Tests
 				Find<ComboBox>(dialog,c => c.GetType().Name=="ColorComboBox").SelectedIndex=2;
 				Find<Button>(dialog,b => b.Text=="OK").PerformClick();
 			});
-			Label text=(Label)Field("richTB");
+			Label text=(Label)Field("subtitleLabel");
 			Assert.IsTrue(text.Font.Strikeout);
 			Assert.AreNotEqual(Color.White,text.ForeColor);
 			Assert.AreEqual(((FontDialog)Field("fontDiag")).Color,text.ForeColor);
@@ -270,7 +270,7 @@ namespace SubtlitlesReader.Tests
 			{
 				MouseEventArgs move=new MouseEventArgs(button,0,10,10,0);
 				Raise(form,"OnMouseMove",move);
-				Raise((Label)Field("richTB"),"OnMouseMove",move);
+				Raise((Label)Field("subtitleLabel"),"OnMouseMove",move);
 			}
 			Assert.IsFalse(form.IsDisposed);
 		}
