@@ -144,7 +144,7 @@ namespace SubtlitlesReader
 		{
 			// The value is reduced by one because updateText increments cont before it parses that
 			// cue.
-			cont=(tracks.Value)-1;
+			cont=tracks.Value-1;
 			if(cont==bufferAllData.Length-1)
 			{
 				rew_Click(this,EventArgs.Empty);
@@ -293,12 +293,12 @@ namespace SubtlitlesReader
 				// Times are counted in tenths of a second to match the 100 ms timers. For
 				// "00:01:02,500" the first 10 characters are "00:01:02,5", which splits into [00,
 				// 01, 02, 5], giving 5 + 2*10 + 1*600 + 0*36000 = 625 ticks.
-				timeIni=(int.Parse(time[3]))+((int.Parse(time[2]))*10)+((int.Parse(time[1]))*60*10)+((int.Parse(time[0]))*3600*10);
+				timeIni=int.Parse(time[3])+int.Parse(time[2])*10+int.Parse(time[1])*60*10+int.Parse(time[0])*3600*10;
 				// In an SRT timing line the end timestamp starts at index 17, after "hh:mm:ss,mmm
 				// --> ". Only its first digit of milliseconds is kept, in the same way as the
 				// start.
 				time=unitString[1].Substring(17,10).Split(new Char[]{':',','});
-				timeEnd=(int.Parse(time[3]))+((int.Parse(time[2]))*10)+((int.Parse(time[1]))*60*10)+((int.Parse(time[0]))*3600*10);
+				timeEnd=int.Parse(time[3])+int.Parse(time[2])*10+int.Parse(time[1])*60*10+int.Parse(time[0])*3600*10;
 			}
 			this.subtitleLabel.Text="Playing...";
 		}
@@ -313,7 +313,7 @@ namespace SubtlitlesReader
 				for(int cnt=2;cnt<unitString.Length;cnt++) this.subtitleLabel.Text+=" "+unitString[cnt];
                 // The slider follows the cue now shown, so seeking and playback share the index
                 // cont.
-                tracks.Value=(cont);
+                tracks.Value=cont;
 			}
 			if(tickNumber==timeEnd)
 			{
@@ -337,14 +337,14 @@ namespace SubtlitlesReader
 			}
 			unitString=this.bufferAllData[cont].Split(new string[]{"\r\n"},StringSplitOptions.None);
 			time=unitString[1].Substring(0,10).Split(new Char[]{':',','});
-			timeIni=(int.Parse(time[3]))+((int.Parse(time[2]))*10)+((int.Parse(time[1]))*60*10)+((int.Parse(time[0]))*3600*10);
+			timeIni=int.Parse(time[3])+int.Parse(time[2])*10+int.Parse(time[1])*60*10+int.Parse(time[0])*3600*10;
 			// If a cue starts on the same tick the previous one ends, its text is added here.
 			// Otherwise it would be missed, because crono_Elapsed checks the start before the end
 			// on each tick, and the tick has already been compared.
 			if(timeEnd==timeIni)
 				for(int cnt=2;cnt<unitString.Length;cnt++) this.subtitleLabel.Text+=" "+unitString[cnt];
 			time=unitString[1].Substring(17,10).Split(new Char[]{':',','});
-			timeEnd=(int.Parse(time[3]))+((int.Parse(time[2]))*10)+((int.Parse(time[1]))*60*10)+((int.Parse(time[0]))*3600*10);			
+			timeEnd=int.Parse(time[3])+int.Parse(time[2])*10+int.Parse(time[1])*60*10+int.Parse(time[0])*3600*10;			
 		}
 		private void clock_Tick(object sender,EventArgs e)
 		{
@@ -391,7 +391,7 @@ namespace SubtlitlesReader
 							myStream.Close();
                             // Bytes are decoded with the system ANSI code page, not by detecting
                             // UTF-8.
-                            bufferData=(System.Text.Encoding.Default).GetString(buff);
+                            bufferData=System.Text.Encoding.Default.GetString(buff);
                             // SRT cues are separated by a blank line. Each piece holds an index
                             // line, a timing line, and then the text lines.
                             bufferAllData=bufferData.Split(stringSeparators,StringSplitOptions.None);
