@@ -22,8 +22,8 @@ namespace SubtlitlesReader
 		private Button sizeApp;
 		/// <summary>
 		/// While a flag is true, its button does nothing. All start as true, so play, pause and
-		/// rewind are inert until a file is loaded. Loading clears playFlag, and play clears
-		/// pauseFlag and rewFlag.
+		/// rewind are inert until a file is loaded. Loading and rewind clear playFlag and set
+		/// pauseFlag, and play clears pauseFlag and rewFlag.
 		/// </summary>
 		private bool playFlag=true,iniFlag=true,pauseFlag=true,rewFlag=true,sizeAppFlag=true;
         private Point[] appArea=new Point[4];
@@ -245,6 +245,7 @@ namespace SubtlitlesReader
 			if(rewFlag==true) return;
 			this.subtitleLabel.Text="Subtitles Reader v.0.5.1 Powered By BravoVia Group.";
 			this.playFlag=false;
+			this.pauseFlag=true;
 			this.iniFlag=true;
 			cont=0;
 			crono.Stop();
@@ -410,6 +411,7 @@ namespace SubtlitlesReader
 							tracks.SmallChange=1;
 
 		                    this.playFlag=false;
+		                    this.pauseFlag=true;
 		                    this.iniFlag=true;
 		                    cont=0;
 		                    crono.Stop();
