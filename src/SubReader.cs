@@ -395,6 +395,9 @@ namespace SubtlitlesReader
                             bufferData=System.Text.Encoding.Default.GetString(buff);
                             // SRT cues are separated by a blank line. Each piece holds an index
                             // line, a timing line, and then the text lines.
+                            // The text is made to end with one blank line, so the last piece is the
+                            // empty one that ends playback.
+                            bufferData=bufferData.TrimEnd()+"\r\n\r\n";
                             bufferAllData=bufferData.Split(stringSeparators,StringSplitOptions.None);
 							subtitleLabel.Font=new Font("Earthquake MF",21f,FontStyle.Bold);
 							subtitleLabel.Text="Loading Successfully...";
