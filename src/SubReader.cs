@@ -224,7 +224,9 @@ namespace SubtlitlesReader
 			appArea[3].X=795;appArea[3].Y=25;
 			System.Drawing.Drawing2D.GraphicsPath pathControl = new System.Drawing.Drawing2D.GraphicsPath();
 			pathControl.AddPolygon(appArea);
-			this.Region=new Region(pathControl);
+			using(this.Region)
+				this.Region=new Region(pathControl);
+			pathControl.Dispose();
 		}
 		
 		private void showApp()
@@ -236,7 +238,9 @@ namespace SubtlitlesReader
 			appArea[3].X=795;appArea[3].Y=25;
 			System.Drawing.Drawing2D.GraphicsPath pathControl = new System.Drawing.Drawing2D.GraphicsPath();
 			pathControl.AddPolygon(appArea);
-			this.Region=new Region(pathControl);
+			using(this.Region)
+				this.Region=new Region(pathControl);
+			pathControl.Dispose();
 		}		
 		private void rew_Click(object sender,EventArgs e)
 		{
