@@ -145,7 +145,8 @@ namespace SubtlitlesReader
 			// The value is reduced by one because updateText increments cont before it parses that
 			// cue.
 			cont=tracks.Value-1;
-			if(cont==bufferAllData.Length-1)
+			// The last two steps, the empty piece that ends playback and the one past it, rewind.
+			if(cont>=bufferAllData.Length-2)
 			{
 				rew_Click(this,EventArgs.Empty);
 				return ;

@@ -213,6 +213,13 @@ namespace SubtlitlesReader.Tests
 			Assert.AreEqual("0:01:02:5",Clock);
 			Run(1);
 			Assert.AreEqual(" Last",Text);
+			// The step before the end, the empty piece, rewinds too, and play starts from the first cue.
+			Slider.Value=Slider.Maximum-1;
+			Raise(Slider,"OnScroll",EventArgs.Empty);
+			Assert.AreEqual(Banner,Text);
+			Play();
+			Run(11);
+			Assert.AreEqual(" Hello",Text);
 			Slider.Value=Slider.Maximum;
 			Raise(Slider,"OnScroll",EventArgs.Empty);
 			Assert.AreEqual(Banner,Text);
