@@ -325,6 +325,8 @@ namespace SubtlitlesReader
 			{
 				this.subtitleLabel.Text="";
 				this.updateText();
+				// Past the last cue, updateText has rewound, and the tick count stays at 0.
+				if(!crono.Enabled) return;
 			}
 			tickNumber++;
 		}

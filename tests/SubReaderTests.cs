@@ -165,6 +165,10 @@ namespace SubtlitlesReader.Tests
 			Assert.AreEqual(Banner,Text);
 			Assert.AreEqual("0:00:00:0",Clock);
 			Assert.IsFalse(Slider.Enabled);
+			// Played again, the first cue comes at 1 s by the clock, as after the rewind button.
+			Play();
+			Run(10);
+			Assert.AreEqual("Playing...",Text);
 		}
 
 		[Test]
